@@ -438,7 +438,7 @@ namespace ValraLor.API.FileSystem
             // deleted.
             ExcelExtensions ext = GetExcelExtension(path);
 
-            if (overwrite)
+            if (overwrite && File.Exists(path))
             {
                 // Overwrite removes the existing file, so a new workbook is created below.
                 File.Delete(path);
@@ -456,9 +456,8 @@ namespace ValraLor.API.FileSystem
                 excelApp = new Office.ApplicationClass();
                 if (!File.Exists(path))
                 {
-                    // Creates missing folders. This requires a "\" in the path, otherwise
-                    // Substring throws.
-                    Directory.CreateDirectory(path.Substring(0, path.LastIndexOf(@"\", StringComparison.Ordinal)));
+                    // Creates the missing folders of the path's own directory.
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
                 }
 
                 if (File.Exists(path))
