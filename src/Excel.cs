@@ -186,28 +186,29 @@ namespace ValraLor.API.FileSystem
                 {
                     int i;
                     // Every field except the last is followed by a comma. The last field in the
-                    // row is followed by "\r" instead.
+                    // row is followed by "\r" instead. A field holding a comma, a quote or a line
+                    // break is quoted.
                     for (i = 0; i < reader.FieldCount - 1; i++)
                     {
                         // Values of 255 characters or more are read again cell by cell, because
                         // the bulk read may have cut them short.
                         if (reader[i].ToString().Length < 255)
                         {
-                            data.Append(reader[i] + ",");
+                            data.Append(ToCsvField(reader[i]) + ",");
                         }
                         else
                         {
-                            data.Append(GetCellValueFromExcel(path, sheetName, currentRow, currentCol) + ",");
+                            data.Append(ToCsvField(GetCellValueFromExcel(path, sheetName, currentRow, currentCol)) + ",");
                         }
                         currentCol++;
                     }
                     if (reader[i].ToString().Length < 255)
                     {
-                        data.Append(reader[i] + "\r");
+                        data.Append(ToCsvField(reader[i]) + "\r");
                     }
                     else
                     {
-                        data.Append(GetCellValueFromExcel(path, sheetName, currentRow, currentCol) + "\r");
+                        data.Append(ToCsvField(GetCellValueFromExcel(path, sheetName, currentRow, currentCol)) + "\r");
                     }
                     currentRow++;
                     // Each new row starts again at the first column of the requested range.
@@ -237,6 +238,16 @@ namespace ValraLor.API.FileSystem
                 throw new Exception(String.Format("File '{0}' not found", path));
             }
 
+        }
+
+        /// <summary>
+        /// Encloses a value that holds a comma, a quote or a line break in quotes, doubling its
+        /// quotes, so that it stays one CSV field.
+        /// </summary>
+        private static string ToCsvField(object value)
+        {
+            string text = value.ToString();
+            return text.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? text : "\"" + text.Replace("\"", "\"\"") + "\"";
         }
 
         /// <summary>
@@ -273,27 +284,28 @@ namespace ValraLor.API.FileSystem
                 while (reader.Read())
                 {
                     int i;
-                    // Same scan as ExcelAceLongReader, but cells are separated by tabs so the text
+                    // Same scan as ExcelAceLongReader, but cells are separated by the unit separator
+                    // and rows by the record separator, which cell text does not hold, so the text
                     // can be split into a grid afterwards.
                     for (i = 0; i < reader.FieldCount - 1; i++)
                     {
                         if (reader[i].ToString().Length < 255)
                         {
-                            data.Append(reader[i] + "\t");
+                            data.Append(reader[i] + "\u001F");
                         }
                         else
                         {
-                            data.Append(GetCellValueFromExcel(path, sheetName, currentRow, currentCol) + "\t");
+                            data.Append(GetCellValueFromExcel(path, sheetName, currentRow, currentCol) + "\u001F");
                         }
                         currentCol++;
                     }
                     if (reader[i].ToString().Length < 255)
                     {
-                        data.Append(reader[i] + "\r");
+                        data.Append(reader[i] + "\u001E");
                     }
                     else
                     {
-                        data.Append(GetCellValueFromExcel(path, sheetName, currentRow, currentCol) + "\r");
+                        data.Append(GetCellValueFromExcel(path, sheetName, currentRow, currentCol) + "\u001E");
                     }
                     currentRow++;
                     currentCol = resetCol;
@@ -301,17 +313,17 @@ namespace ValraLor.API.FileSystem
                 }
                 connection.Close();
 
-                // The text always ends with "\r", so the last piece after splitting is empty and
-                // the loops below skip it.
-                string[] rows = data.ToString().Split('\r');
+                // The text always ends with a record separator, so the last piece after splitting
+                // is empty and the loops below skip it.
+                string[] rows = data.ToString().Split('\u001E');
                 if (rows.Length > 0)
                 {
                     // The width comes from the first row. With no rows, Split still returns one
                     // empty piece, so the result has zero rows and one column.
-                    var result = new string[rows.GetLength(0) - 1, rows[0].Split('\t').Length];
+                    var result = new string[rows.GetLength(0) - 1, rows[0].Split('\u001F').Length];
                     for (int i = 0; i < rows.GetLength(0) - 1; i++)
                     {
-                        var curRow = rows[i].Split('\t');
+                        var curRow = rows[i].Split('\u001F');
                         for (int j = 0; j < curRow.Length; j++)
                         {
                             result[i, j] = curRow[j];
@@ -383,7 +395,7 @@ namespace ValraLor.API.FileSystem
         public int WriteMatrixToExcel([Description("Full path for excel file. The accepted excel extensions are xls, xlsx and xlsm.")] string path, [Description("Sheet index to write")] int sheetIndex, [Description("Renames the sheet index to this name (optional)")] string sheetName, [Description("Start Cell (default: A1)")] string startCell, [Description("Matrix to write")] string[,] matrixData, [Description("1 will overwrite the entire file or create a new file if it doesn’t exist. 0 will overwrite only the selected range in an existing file.")] bool overwrite)
         {
             // A null grid becomes an empty 0x0 grid, so the range arithmetic below still has
-            // dimensions to work with.
+            // dimensions to work with; nothing is written for it.
             if (matrixData == null)
             {
                 matrixData = new string[0, 0];
@@ -480,7 +492,10 @@ namespace ValraLor.API.FileSystem
                 else
                 {
                     workbook = excelApp.Workbooks.Add(Type.Missing);
-                    worksheet = (Office.Worksheet)workbook.Worksheets.get_Item(sheetIndex);
+                    // As for an existing file, a sheetIndex past the last sheet adds one sheet.
+                    worksheet = (Office.Worksheet)(workbook.Worksheets.Count >= sheetIndex
+                        ? workbook.Worksheets.get_Item(sheetIndex)
+                        : workbook.Worksheets.Add(Type.Missing, workbook.Worksheets.get_Item(workbook.Worksheets.Count), Type.Missing, Type.Missing));
                     if (!String.IsNullOrEmpty(sheetName))
                         worksheet.Name = sheetName;
                 }
@@ -497,9 +512,13 @@ namespace ValraLor.API.FileSystem
                 string endCol = ExcelColumnFromNumber((NumberFromExcelColumn(fromCol) + matrixData.GetLength(1) - 1));
                 string selectionRng = string.Format("{0}:{1}{2}", startCell, endCol, (int.Parse(fromRow) + matrixData.GetLength(0) - 1));
 
-                worksheet.get_Range(selectionRng,
-                  Type.Missing).Value2 =
-                    matrixData;
+                // An empty grid has no range to write, so no cell is touched.
+                if (matrixData.Length > 0)
+                {
+                    worksheet.get_Range(selectionRng,
+                      Type.Missing).Value2 =
+                        matrixData;
+                }
 
                 ((Office.Worksheet)(workbook.Sheets[1])).Select(Type.Missing);
 

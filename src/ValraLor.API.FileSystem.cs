@@ -204,9 +204,9 @@ namespace ValraLor.API.FileSystem
             {
                 using (var fileStream = new FileStream(path, fileMode, FileAccess.Write))
                 {
-                    // Each char is cast to a single byte.
-                    var byteArray = content.Select(x => (byte)x).ToArray();
-                    fileStream.Write(byteArray, 0, content.Length);
+                    // Written as UTF-8 with no byte order mark, as the readers' StreamReader reads it.
+                    var byteArray = Encoding.UTF8.GetBytes(content);
+                    fileStream.Write(byteArray, 0, byteArray.Length);
                 }
                 LastError = string.Empty;
                 return Success;
@@ -389,10 +389,10 @@ namespace ValraLor.API.FileSystem
                 //
                 // In .NET there is no MoveFile with overwrite, we need to delete file if we want to overwrite
                 //
-                 if (overwrite && File.Exists(destPath))
+                 if (overwrite && File.Exists(destPath) && File.Exists(sourcePath))
                  {
                      // The destination is deleted before the move, because File.Move throws when
-                     // the destination already exists.
+                     // the destination already exists. A missing source leaves it in place.
                      File.Delete(destPath); 
                  }
 

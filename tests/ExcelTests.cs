@@ -45,6 +45,20 @@ namespace ValraLor.API.FileSystem.Tests
             Assert.Equal("z\r", text);
             _excel.ReadExcelAllToString(path, "Sheet1", out text);
             Assert.Equal("a,b\r1,2\r", text);
+
+            path = PathOf("new.xlsx");
+            Assert.Equal(1, _excel.WriteMatrixToExcel(path, 2, "Extra", null, Grid, true));
+            _excel.ReadExcelAllToString(path, "Extra", out text);
+            Assert.Equal("a,b\r1,2\r", text);
+        }
+
+        [Fact]
+        public void ACellWithACommaAQuoteOrALineBreakIsQuotedInTheCsvText()
+        {
+            string path = PathOf("book.xlsx");
+            _excel.WriteMatrixToExcel(path, 1, null, null, new[,] { { "1,5", "say \"hi\"", "a\nb", "x" } }, true);
+            Assert.Equal(1, _excel.ReadExcelAllToString(path, "Sheet1", out string text));
+            Assert.Equal("\"1,5\",\"say \"\"hi\"\"\",\"a\nb\",x\r", text);
         }
 
         [Theory]

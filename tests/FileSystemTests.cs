@@ -24,9 +24,9 @@ namespace ValraLor.API.FileSystem.Tests
             Assert.Equal(1, _fileSystem.GetFileLength(path, out int length));
             Assert.Equal(11, length);
 
-            Assert.Equal(1, _fileSystem.WriteTextToFile(path, "new"));
+            Assert.Equal(1, _fileSystem.WriteTextToFile(path, "née €"));
             _fileSystem.ReadTextFromFile(path, out whole);
-            Assert.Equal("new", whole);
+            Assert.Equal("née €", whole);
         }
 
         [Fact]
@@ -77,6 +77,8 @@ namespace ValraLor.API.FileSystem.Tests
             Assert.Equal(1, _fileSystem.MoveFile(a, b, true));
             Assert.Equal("A2", File.ReadAllText(b));
             Assert.False(File.Exists(a));
+            Assert.Equal(0, _fileSystem.MoveFile(a, b, true));
+            Assert.Equal("A2", File.ReadAllText(b));
         }
 
         [Fact]
