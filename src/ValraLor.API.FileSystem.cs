@@ -313,7 +313,7 @@ namespace ValraLor.API.FileSystem
                 // In that case the call still returns 1 with exists set to 0.
                 exists = File.Exists(path) ? 1 : 0;
                 LastError = string.Empty;
-                return 1;
+                return Success;
             }
             catch (Exception e)
             {
@@ -339,7 +339,7 @@ namespace ValraLor.API.FileSystem
                 // gives a return of 1 with exists set to 0.
                 exists = Directory.Exists(path) ? 1 : 0;
                 LastError = string.Empty;
-                return 1;
+                return Success;
             }
             catch (Exception e)
             {
@@ -870,7 +870,7 @@ namespace ValraLor.API.FileSystem
                 using (var streamReader = new StreamReader(fileStream))
                 {
                     // Tracks the widest row seen so far, counted in cells.
-                    var i = 0;
+                    var maxRowSize = 0;
                     var fileContent = string.Empty;
                     long position = 0;
                     var bufferSize = 2000;
@@ -973,9 +973,9 @@ namespace ValraLor.API.FileSystem
                                 //
                                 // Save row max size
                                 //
-                                if (i < column)
+                                if (maxRowSize < column)
                                 {
-                                    i = column;
+                                    maxRowSize = column;
                                 }
                                 //
                                 // Set number of columns to zero for next row
