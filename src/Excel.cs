@@ -9,7 +9,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Office = Microsoft.Office.Interop.Excel;
-using Object = System.Object;
 
 namespace ValraLor.API.FileSystem
 {
@@ -100,7 +99,7 @@ namespace ValraLor.API.FileSystem
             for (int i = 0; i < c.Length; i++)
             {
                 sum *= 26;
-                sum += (c.ToCharArray()[i] - 'A') + 1;
+                sum += (c[i] - 'A') + 1;
             }
             return sum;
         }
