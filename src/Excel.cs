@@ -474,30 +474,25 @@ namespace ValraLor.API.FileSystem
                 if (File.Exists(path))
                 {
                     workbook = excelApp.Workbooks.Open(path, 0, false, 5, "", "", true, Office.XlPlatform.xlWindows, "\t", true, false, 0, true, 1, 0);
-                    // If sheetIndex is higher than the number of sheets, one sheet is added after
-                    // the last sheet instead of reading past the end.
-                    if (workbook.Worksheets.Count >= sheetIndex)
-                    {
-                        worksheet = (Office.Worksheet)workbook.Worksheets.get_Item(sheetIndex);
-                    }
-                    else
-                    {
-                        worksheet = (Office.Worksheet)(workbook.Worksheets.Add(Type.Missing, workbook.Worksheets.get_Item(workbook.Worksheets.Count), Type.Missing, Type.Missing));
-                    }
-
-                    if (!String.IsNullOrEmpty(sheetName))
-                        worksheet.Name = sheetName;
                 }
                 else
                 {
                     workbook = excelApp.Workbooks.Add(Type.Missing);
-                    // As for an existing file, a sheetIndex past the last sheet adds one sheet.
-                    worksheet = (Office.Worksheet)(workbook.Worksheets.Count >= sheetIndex
-                        ? workbook.Worksheets.get_Item(sheetIndex)
-                        : workbook.Worksheets.Add(Type.Missing, workbook.Worksheets.get_Item(workbook.Worksheets.Count), Type.Missing, Type.Missing));
-                    if (!String.IsNullOrEmpty(sheetName))
-                        worksheet.Name = sheetName;
                 }
+
+                // If sheetIndex is higher than the number of sheets, one sheet is added after
+                // the last sheet instead of reading past the end.
+                if (workbook.Worksheets.Count >= sheetIndex)
+                {
+                    worksheet = (Office.Worksheet)workbook.Worksheets.get_Item(sheetIndex);
+                }
+                else
+                {
+                    worksheet = (Office.Worksheet)(workbook.Worksheets.Add(Type.Missing, workbook.Worksheets.get_Item(workbook.Worksheets.Count), Type.Missing, Type.Missing));
+                }
+
+                if (!String.IsNullOrEmpty(sheetName))
+                    worksheet.Name = sheetName;
 
                 startCell = String.IsNullOrEmpty(startCell) ? "A1" : startCell.ToUpper();
                 // For "B3", letters is ["B",""] and digits is ["","3"]. That is why the row is
