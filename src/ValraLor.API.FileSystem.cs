@@ -386,17 +386,9 @@ namespace ValraLor.API.FileSystem
         {
             try
             {
-                //
-                // In .NET there is no MoveFile with overwrite, we need to delete file if we want to overwrite
-                //
-                 if (overwrite && File.Exists(destPath) && File.Exists(sourcePath))
-                 {
-                     // The destination is deleted before the move, because File.Move throws when
-                     // the destination already exists. A missing source leaves it in place.
-                     File.Delete(destPath); 
-                 }
-
-                File.Move(sourcePath, destPath);
+                // File.Move replaces an existing destination only when overwrite is set, and
+                // leaves it in place when the source is missing.
+                File.Move(sourcePath, destPath, overwrite);
                 LastError = string.Empty;
                 return Success;
             }
